@@ -1654,9 +1654,9 @@ namespace HotelSources
                     // combined document, so their rooms are not cancelled.
                     for (int i = 0; i < CancelRequest.SupplierRef.Split('&').Count(); i++)
                     {
-                        string RoomRequest = Booking_BE(CancelRequest.SupplierRef.Split('&')[i]);
-                        Room1.Append(RoomRequest.Replace("<?xml version='1.0' encoding='UTF-8'?>", ""));
-                        if (GetSupplierRS(RoomRequest, ref Response))
+                        string EnquiryRequest = Booking_BE(CancelRequest.SupplierRef.Split('&')[i]);
+                        Room1.Append(EnquiryRequest.Replace("<?xml version='1.0' encoding='UTF-8'?>", ""));
+                        if (GetSupplierRS(EnquiryRequest, ref Response))
                         {
                             Room.Append(Response);
                         }
