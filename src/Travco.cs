@@ -1569,7 +1569,7 @@ namespace HotelSources
                                             // search pricing, which uses the unconverted room
                                             // price.
                                             decimal PricePerNight = Convert.ToDecimal(TotalPrice * ConversionRate);
-                                            decimal PriceToTravco = PricePerNight / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
+                                            decimal PriceToTravco = PricePerNight / Convert.ToDecimal(BookingRQ.StayDateRange.End.Subtract(BookingRQ.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
                                             CP.AmountPercent.Amount = Math.Round(((PriceToTravco) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                         }
                                         DateTime LastCancellationDate = Convert.ToDateTime(node.SelectSingleNode("CANCELLATION_DETAILS/@LAST_POSSIBLE_CANCELLATION_DATE").InnerText), nights = Convert.ToDateTime(BookingRQ.StayDateRange.Start);
@@ -1580,7 +1580,7 @@ namespace HotelSources
 
                             }
                             else
-                                CancelPolicy.getDefaultCancelPolicy(ref lstpenalties, _searchRequest.Request.StayDateRange.End);
+                                CancelPolicy.getDefaultCancelPolicy(ref lstpenalties, BookingRQ.StayDateRange.End);
 
                             BookResponse.CancelPolicies = lstpenalties;
 
