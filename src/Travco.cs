@@ -64,20 +64,22 @@ namespace HotelSources
                                 HotelSearchRS response_multi = new HotelSearchRS();
                                 response_multi.HotelStays = new List<HotelStay>();
                                 response_multi.Filter = response.Filter;
-                                // Sends one request per city code in parallel and merges the
-                                // hotels into response_multi. They are appended to response only
-                                // if at least one hotel came back.
+                                // Sends one request per city code in parallel, each with its
+                                // own answer, and merges the hotels into response_multi one city
+                                // at a time. They are appended to response only if at least one
+                                // hotel came back.
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.TravcoCode.Split(','), (CityCode) =>
                                 {
-                                    string RQS = GetSearchRQ(CityCode);
+                                    string RQS = GetSearchRQ(CityCode), searchRS = string.Empty;
                                     if (GetSupplierRS(RQS, ref searchRS))
-                                    {
-                                        // XML declarations are stripped so the concatenated
-                                        // documents can sit under one root element when saved.
-                                        RequestXml += RQS.Replace("<?xml version='1.0' encoding='UTF-8'?>", "");
-                                        ResponseXml += searchRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
-                                        GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
-                                    }
+                                        lock (response_multi)
+                                        {
+                                            // XML declarations are stripped so the concatenated
+                                            // documents can sit under one root element when saved.
+                                            RequestXml += RQS.Replace("<?xml version='1.0' encoding='UTF-8'?>", "");
+                                            ResponseXml += searchRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
+                                            GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        }
                                     else
                                     {
                                         Audit.SaveXml("Travco/Search/RQ_" + CityCode + traceid, MaskCredentials(RQS), "");
