@@ -72,7 +72,7 @@ namespace HotelSources
                                 {
                                     string RQS = GetSearchRQ(CityCode), searchRS = string.Empty;
                                     if (GetSupplierRS(RQS, ref searchRS))
-                                        lock (response_multi)
+                                        lock (response_multi.HotelStays)
                                         {
                                             // XML declarations are stripped so the concatenated
                                             // documents can sit under one root element when saved.
