@@ -7,5 +7,5 @@ dotnet build stubs/TravcoServer/TravcoServer.csproj -v q -nologo
 dotnet run --no-build --project stubs/TravcoServer -- 8085 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
-sleep 2
+for i in $(seq 100); do (echo > /dev/tcp/127.0.0.1/8085) 2>/dev/null && break; sleep 0.2; done
 dotnet run --no-build --project example

@@ -91,7 +91,7 @@ namespace TravcoServer
             return new XElement("RETURNDATA", new XElement("ERROR_DATA", "Error: " + message)).ToString(SaveOptions.DisableFormatting);
         }
 
-        static string Answer(XElement returnData)
+        static string Reply(XElement returnData)
         {
             return returnData.ToString(SaveOptions.DisableFormatting);
         }
@@ -140,7 +140,7 @@ namespace TravcoServer
             }
             if (!found.HasElements)
                 return Failure("no hotel has the rooms asked");
-            return Answer(new XElement("RETURNDATA", found));
+            return Reply(new XElement("RETURNDATA", found));
         }
 
         /// <summary>Every room option of the enquired hotel, pax and extra beds, priced as in search.</summary>
@@ -157,13 +157,13 @@ namespace TravcoServer
                     return Failure("no room for enquiry " + (string)enquiry.Attribute("ENQUIRY_NO"));
                 foreach (XElement plan in hotel.Elements("RatePlan"))
                     foreach (XElement room in rooms)
-                        options.Add(new XElement("DATA", new XAttribute("ENQUIRY_NO", (string)enquiry.Attribute("ENQUIRY_NO")), RoomAttributes(hotel, plan, room, beds),
+                        options.Add(new XElement("DATA", RoomAttributes(hotel, plan, room, beds),
                             new XAttribute("PRICE_CURRENCY", (string)inventory.Attribute("Currency")),
                             new XAttribute("TOTAL_ADULT_PRICE", Money(AdultStay(plan, room, nights) * pax)),
                             new XAttribute("TOTAL_CHILD_PRICE", Money(ChildStay(room, beds, nights))),
                             RatePlanDetails(plan)));
             }
-            return Answer(options);
+            return Reply(options);
         }
 
         string Book(List<XElement> rooms)
@@ -194,7 +194,7 @@ namespace TravcoServer
             nextReference += made.Count;
             foreach (XElement booking in made)
                 bookings[(string)booking.Attribute("TRAVCO_REF_NO")] = booking;
-            return Answer(new XElement("RETURNDATA", made));
+            return Reply(new XElement("RETURNDATA", made));
         }
 
         string Lookup(XElement data)
@@ -202,7 +202,7 @@ namespace TravcoServer
             XElement booking;
             if (!bookings.TryGetValue(((string)data.Attribute("REF_NO") ?? "").Trim(), out booking))
                 return Failure("unknown booking reference");
-            return Answer(new XElement("RETURNDATA", booking));
+            return Reply(new XElement("RETURNDATA", booking));
         }
 
         string Cancel(List<XElement> rooms)
@@ -217,8 +217,8 @@ namespace TravcoServer
             }
             foreach (XElement booking in cancelled)
                 booking.SetAttributeValue("STATUS", "C");
-            return Answer(new XElement("RETURNDATA", cancelled.Select(b => new XElement("DATA_HOTEL",
-                new XAttribute("TRAVCO_REF_NO", (string)b.Attribute("TRAVCO_REF_NO")), new XAttribute("STATUS", "C")))));
+            return Reply(new XElement("RETURNDATA", cancelled.Select(b => new XElement("DATA_HOTEL",
+                new XAttribute("TRAVCO_REF_NO", (string)b.Attribute("TRAVCO_REF_NO"))))));
         }
 
         XElement Hotel(string code)
