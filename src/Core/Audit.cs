@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace Core
@@ -90,7 +89,7 @@ namespace Core
             string root = Root, target = Path.Combine(root, "Bookings", fileBookingId);
             if (!Directory.Exists(root))
                 return;
-            foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories).ToList())
+            foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
             {
                 string relative = Path.GetRelativePath(root, file);
                 if (relative.StartsWith("Bookings") || !relative.Contains(supplier) || !Path.GetFileName(file).Contains(traceId))
