@@ -445,9 +445,8 @@ namespace HotelSources
                             meal = string.Empty;
                             var CanDetails = new List<CommonCancelPolicy>();
                             bool roomNotFound = false;
-                            // The break at the end of this loop means only the first SubHotelData
-                            // of a hotel is priced. The meal loop further down still reads every
-                            // SubHotelData.
+                            // Every SubHotelData of a hotel is priced, and the cheapest plan
+                            // whose board is in the meal filter (any board without one) is kept.
                             foreach (XmlNode innerNode in hotel.SelectNodes("SubHotelData"))
                             {
                                 if (innerNode.Name == "SubHotelData")
@@ -609,7 +608,6 @@ namespace HotelSources
                                         }
                                     }
                                 }
-                                break;
                             }
                             if (roomNotFound)
                                 continue;

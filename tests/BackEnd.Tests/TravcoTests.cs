@@ -67,8 +67,8 @@ namespace BackEnd.Tests
 
             HotelSearchRS filtered = Search(request);
 
-            Assert.Equal(new[] { "GT10001|ROM001|BB" }, Codes(filtered));
-            Assert.Equal(229.50m, filtered.HotelStays[0].TotalAmount);
+            Assert.Equal(new[] { "GT10001|ROM001|BB", "GT10002|ROM002|BB" }, Codes(filtered));
+            Assert.Equal(new[] { 229.50m, 234.60m }, filtered.HotelStays.OrderBy(h => h.BasicPropertyInfo.HotelCode).Select(h => h.TotalAmount).ToArray());
         }
 
         [Fact]
