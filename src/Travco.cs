@@ -595,16 +595,20 @@ namespace HotelSources
                                     // is dropped at the TotalPrice > 0 check.
                                     if (TotalPrice == 0 || TotalPrice > Convert.ToDecimal(TotalPrice_multirooms))
                                     {
-                                        meals = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.ToString().Trim()) : "Room Only");
+                                        meal = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.ToString().Trim()) : "Room Only");
 
                                         if (string.IsNullOrEmpty(_searchRequest.Request.MealType))
                                         {
                                             TotalPrice = Math.Round(Convert.ToDecimal(TotalPrice_multirooms), 2);
+                                            meals = meal;
                                         }
                                         else
                                         {
-                                            if (_searchRequest.Request.MealType.ToUpper().Split(',').Contains(meals))
+                                            if (_searchRequest.Request.MealType.ToUpper().Split(',').Contains(meal))
+                                            {
                                                 TotalPrice = Math.Round(Convert.ToDecimal(TotalPrice_multirooms), 2);
+                                                meals = meal;
+                                            }
                                         }
                                     }
                                 }

@@ -69,6 +69,7 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "GT10001|ROM001|BB", "GT10002|ROM002|BB" }, Codes(filtered));
             Assert.Equal(new[] { 229.50m, 234.60m }, filtered.HotelStays.OrderBy(h => h.BasicPropertyInfo.HotelCode).Select(h => h.TotalAmount).ToArray());
+            Assert.All(filtered.HotelStays, h => Assert.Equal("BB", h.BasicPropertyInfo.BedType));
         }
 
         [Fact]
