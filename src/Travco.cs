@@ -19,12 +19,12 @@ namespace HotelSources
         #region Local Variable
         HotelSearchRQ _searchRequest;
         /// <summary>
-        /// These are static, so every instance shares them, and each getCredentials call overwrites
-        /// them.
+        /// The agent's user name and password belong to this instance and are set by each
+        /// getCredentials call; the supplier's address is shared by every instance.
         /// </summary>
-        public static string _userName = string.Empty,
-            _password = string.Empty,
-            HotelActionURL = "https://xmlv7.travco.co.uk/trlink/link1/trlinkgzip";
+        public string _userName = string.Empty,
+            _password = string.Empty;
+        public static string HotelActionURL = "https://xmlv7.travco.co.uk/trlink/link1/trlinkgzip";
         private string traceid = string.Empty;
         /// <summary>
         /// Instance field that starts at 1 and is reassigned only when the supplier currency
@@ -564,7 +564,7 @@ namespace HotelSources
                                                     else//If no canc Policie then add Default Cancel Policy
                                                     {
                                                         CommonCancelPolicy cnl = new CommonCancelPolicy();
-                                                        cnl.Amount = Math.Round((roomtype.TotalPrice) , 2);
+                                                        cnl.Amount = Math.Round((TotalPrice_room * ConversionRate), 2);
                                                         cnl.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                                         cnl.Start = Convert.ToDateTime(DateTime.Now);
                                                         cnl.Room = "0";
@@ -966,7 +966,7 @@ namespace HotelSources
                                         foreach (XmlNode cancelnode in cancelpolicies)
                                         {
                                             CommonCancelPolicy cnl = new CommonCancelPolicy();
-                                            if (!(roomtype.AdditionalDetails.Contains(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText)))
+                                            if (roomtype.AdditionalDetails == null || !(roomtype.AdditionalDetails.Contains(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText)))
                                                 roomtype.AdditionalDetails += (string.IsNullOrEmpty(roomtype.AdditionalDetails) ? "" : "<br/>") + cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText;
 
                                             CancelPenaltyType cancelPenalty = new CancelPenaltyType();
@@ -1164,7 +1164,7 @@ namespace HotelSources
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { Audit.Add(traceid, EventType.HotelRoom.ToString(), ex.Message, ex.ToString(), "Travco", false, "", "", 0, 0); }
         }
 
         /// <summary>

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 using static BackEnd.Tests.Harness;
@@ -128,11 +130,22 @@ namespace BackEnd.Tests
             Search(request);
             HotelBookRS booking = Common.Deserialize<HotelBookRS>(Book(request, DoubleBedAndBreakfast(request).RoomTypeCode));
 
-            HotelCancelRQRS cancel = Common.Deserialize<HotelCancelRQRS>(new Travco().CancelBookingRQRS(new HotelCancelRQRS
+            // Another agent's searches run while the booking is cancelled.
+            HotelSearchRQ otherAgent = SearchRQ("ROM", 30);
+            otherAgent.TraceId = request.TraceId;
+            otherAgent.AgentSupplierMapping = Mapping("other-pass");
+            otherAgent.AgentSupplierMapping[0].UserName = "OTHERAGENT";
+            bool answered = false;
+            Task meanwhile = Task.Run(() => { while (!Volatile.Read(ref answered)) Search(otherAgent); });
+
+            string answer = new Travco().CancelBookingRQRS(new HotelCancelRQRS
             {
                 TraceId = request.TraceId, AgentSupplierMapping = request.AgentSupplierMapping, FileBookingId = booking.FileBookingId,
                 SupplierRef = booking.SupplierRef, CancelId = "C1"
-            }));
+            });
+            Volatile.Write(ref answered, true);
+            meanwhile.Wait();
+            HotelCancelRQRS cancel = Common.Deserialize<HotelCancelRQRS>(answer);
 
             Assert.Equal("Confirmed", cancel.CancelStatus);
             Assert.Equal(booking.SupplierRef.Split('|')[7], cancel.CancelId);
@@ -201,6 +214,21 @@ namespace BackEnd.Tests
             Assert.Equal(38.25m, penalties[0].AmountPercent.Amount);
             Assert.Equal(AmountPercentTypeBasisType.Nights, penalties[1].AmountPercent.BasisType);
             Assert.Equal(2, penalties[1].AmountPercent.NmbrOfNights);
+        }
+
+        [Fact]
+        public void SupplierAnswer_WithoutPlanTextOrCancelRules_StillPricesAndIsNonRefundable()
+        {
+            HotelSearchRQ request = SearchRQ("ROM", 30);
+            XElement inventory = XElement.Load(Inventory);
+            inventory.Elements("Hotel").First().Elements("RatePlan").Attributes("Description").Remove();
+            inventory.Elements("Hotel").Skip(1).First().Elements("Cancel").Remove();
+            string file = Path.Combine(Path.GetTempPath(), request.TraceId + ".xml");
+            inventory.Save(file);
+            Travco.HotelActionURL = StartStandIn(file);
+
+            Assert.Equal("Non Refundable", Search(request).HotelStays.Single(h => h.BasicPropertyInfo.HotelCode == "GT10002|ROM002").BasicPropertyInfo.CnxPolicy);
+            Assert.Equal(new[] { "Bed & Breakfast:229.50", "Half Board:331.50" }, Rooms(request, "GT10001|ROM001").RoomTypes.Select(r => r.BoardBasis + ":" + r.TotalPrice).ToArray());
         }
 
         [Fact]
