@@ -256,7 +256,7 @@ namespace HotelSources
         {
             try
             {
-                // ---------- STEP 1: Build static hotel lookup ----------
+                // Build static hotel lookup
                 if (_searchRequest.dsHotelData == null)
                 {
                     HotelStaticData objh = new HotelStaticData { GTCityId = _searchRequest.Request.HotelCity.GTCityId };
@@ -290,7 +290,7 @@ namespace HotelSources
                     }
                 }
 
-                // ---------- STEP 2: Extract only needed fields from TempHotelList ----------
+                // Extract only needed fields from TempHotelList
                 Dictionary<string, DataRow> tempRows = null;
                 if (TempHotelList?.Tables.Count > 0)
                 {
@@ -315,7 +315,7 @@ namespace HotelSources
                         StringComparer.OrdinalIgnoreCase);
                 }
 
-                // ---------- STEP 3: Load RS XML and parse ONLY what we need ----------
+                // Load RS XML and parse only what we need
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.LoadXml(searchRS);
@@ -364,7 +364,7 @@ namespace HotelSources
 
                         foreach (XmlNode hotel in hotels)
                         {
-                            // ---------- Build basic HotelStay ----------
+                            // Build basic HotelStay
                             HotelStay hotelStay = new HotelStay
                             {
                                 SourceId = (int)HotelSource.Travco,
@@ -438,7 +438,7 @@ namespace HotelSources
                                     hotelStay.BasicPropertyInfo.Longitude = node.InnerText;
                             }
 
-                            // ---------- RS Supplement parsing & price selection ----------
+                            // Price selection
 
                             TotalPrice = 0;
                             meals = string.Empty;
