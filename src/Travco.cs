@@ -31,7 +31,6 @@ namespace HotelSources
         /// differs from the requested currency.
         /// </summary>
         decimal ConversionRate = 1;
-        private DataSet TempHotelList = new DataSet();
         #endregion
 
         #region HotelSearch
@@ -290,31 +289,6 @@ namespace HotelSources
                     }
                 }
 
-                // Extract only needed fields from TempHotelList
-                Dictionary<string, DataRow> tempRows = null;
-                if (TempHotelList?.Tables.Count > 0)
-                {
-                    tempRows = TempHotelList.Tables[0].AsEnumerable()
-                                     .GroupBy(r => r.Field<string>("HotelCode"))
-                                     .ToDictionary(g => g.Key, g => g.First());
-                }
-
-                var requestedMeals = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                if (!string.IsNullOrEmpty(response.Filter.Meals))
-                {
-                    foreach (string mTok in response.Filter.Meals.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                        requestedMeals.Add(mTok.Trim());
-                }
-                HashSet<string> mealFilter = null;
-                if (!string.IsNullOrEmpty(_searchRequest.Request.MealType))
-                {
-                    mealFilter = new HashSet<string>(
-                        _searchRequest.Request.MealType
-                                      .ToUpper()
-                                      .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
-                        StringComparer.OrdinalIgnoreCase);
-                }
-
                 // Load RS XML and parse only what we need
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
@@ -347,7 +321,6 @@ namespace HotelSources
                     XmlNode node = doc.SelectSingleNode("//RETURNDATA/DATA/HOTEL_DATA");
                     if (node != null)
                     {
-                        List<string> Dates = new List<string>();
                         decimal TotalPrice = 0;
                         decimal TotalPrice1 = 0;
                         string meal = string.Empty;
@@ -743,25 +716,18 @@ namespace HotelSources
                 {
                     meal = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
                 }
-                string MealDesc = string.Empty;
-                string CancelInfo = string.Empty;
                 HotelRoomRS RoomRS = new HotelRoomRS();
                 List<RoomsType> listRoomType = null;
-                List<RoomsType> Single = new List<RoomsType>();
-                List<RoomsType> multiple = new List<RoomsType>();
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.LoadXml(pPriceRS.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>", ""));
 
-
-                Image attachment = new Image();
 
                 RoomRS.EchoToken = _searchRequest.EchoToken;
                 RoomRS.TransactionIdentifier = traceid;
                 RoomRS.TimeStamp = DateTime.Now;
                 RoomRS.SourceId = (int)HotelSource.Travco;
 
-                Request req = _searchRequest.Request;
                 XmlNode node = doc.SelectSingleNode("HotelResults/RETURNDATA/DATA");
 
                 BasicAmenity RoomAmenities = new BasicAmenity();
@@ -792,8 +758,6 @@ namespace HotelSources
                             if (hotel.Attributes["HOTEL_CODE"].InnerText == hotelCode)
                             {
                                 if (doc.SelectSingleNode("HotelResults/RETURNDATA/DATA/HOTEL_DATA/SubHotelData/@CURRENCY_CODE").InnerText.Replace("PDS", "GBP").Trim() != _searchRequest.GeneralInfo.RequestedCurrency.ToUpper()) ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == doc.SelectSingleNode("HotelResults/RETURNDATA/DATA/HOTEL_DATA/SubHotelData/@CURRENCY_CODE").InnerText.Replace("PDS", "GBP").Trim()).FirstOrDefault().CurrentConversionFactor;
-                                BasicPropertyInfoType objbpt = new BasicPropertyInfoType();
-
                                 if (hotel.InnerText != null && hotel.Attributes["HOTEL_CODE"] != null)
                                     RoomRS.HotelCode = hotel.Attributes["HOTEL_CODE"].InnerText;
 
@@ -828,11 +792,7 @@ namespace HotelSources
 
                                 RoomRS.RoomTypes = null;
                                 listRoomType = new List<RoomsType>();
-
-                                var _roomTypes = _searchRequest.Request.Rooms;
-
-                                listRoomType = new List<RoomsType>();
-                                GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, _roomTypes, meal, RoomRS.SourceId);
+                                GetRoomTypes(hotel, ref listRoomType, ref RoomAmenities, ref OtherAmenities, _searchRequest.Request.Rooms, meal, RoomRS.SourceId);
                                 RoomRS.RoomTypes = listRoomType.ToArray();
 
                                 HotelResultsSerialize = Core.Common.Serialize(RoomRS);
@@ -920,7 +880,6 @@ namespace HotelSources
                                     roomtype.Status = "CheckRates";
                                     roomnames = new List<string>();
                                     list_boards = new List<string>();
-                                    string Cnc_Data = string.Empty;
                                     GetRoomType(ref roomtype, hotel_node, bases, AdultAsChildInRoom, hotel_node.Attributes["CURRENCY_CODE"].InnerText);
                                     // for 2 Rooms
                                     if (Rooms.Count() > 1)
@@ -1070,7 +1029,6 @@ namespace HotelSources
                                     }
                                     defaultCanPoList = defaultCanPoList.OrderBy(o => o.Start).Distinct().ToList();
 
-                                    string canStart;
                                     for (int i = 0; i < defaultCanPoList.Count; i++)
                                     {
                                         // When something is already chargeable and only one band
@@ -1090,8 +1048,6 @@ namespace HotelSources
                                             defaultCanPoList.Clear();
                                             defaultCanPoList.Add(cpTemp);
                                         }
-                                        canStart = defaultCanPoList[i].Start.Date.ToString("dd/MM/yyyy");
-                                        Cnc_Data = Cnc_Data + " " + defaultCanPoList[i].Start.Date.ToString("dd/MM/yyyy") + " - " + defaultCanPoList[i].End.Date.ToString("dd/MM/yyyy") + " - " + defaultCanPoList[i].AmountPercent.Amount + " ";
                                     }
 
                                     DateTime result = default(DateTime);
@@ -1203,8 +1159,6 @@ namespace HotelSources
             string HotelPreBookRes = string.Empty;
 
 
-            StringBuilder Room = new StringBuilder();
-            StringBuilder Room1 = new StringBuilder();
             traceid = CheckRatesRequest.TraceId;
             if (getCredentials(CheckRatesRequest.AgentSupplierMapping))
             {
@@ -1699,7 +1653,6 @@ namespace HotelSources
                     RoomRequest.Append("</HEADER>");
 
                     string[] Roomdetails = data.Split('^');
-                    List<string> Room_details11 = new List<string>();
 
                     for (int i = 0; i < data.Split('^').Count(); i++)
                     {
@@ -1839,8 +1792,7 @@ namespace HotelSources
 
         private string GetInfo(string total, string currency, XmlNodeList Cancelpolicy)
         {
-            string info = string.Empty;
-            info = total + "|" + currency;
+            string info = total + "|" + currency;
 
             if (Cancelpolicy != null && Cancelpolicy.Count > 0)
             {
@@ -1858,9 +1810,7 @@ namespace HotelSources
         /// </summary>
         private string EncryptInfo(string total, string currency, DateTime dateTime)
         {
-            string info = string.Empty;
-            info = total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd");
-            return EncryptDecryptData.Encode(info);
+            return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
 
         /// <summary>
