@@ -473,9 +473,9 @@ namespace HotelSources
                                                 // Keeps the cheapest matching ROOM_DATA for this
                                                 // room. The cancellation data is rebuilt every time
                                                 // a cheaper row replaces the current one.
-                                                if (TotalPrice_room == 0 || TotalPrice_room > Convert.ToDecimal(TotalPrice1))
+                                                if (TotalPrice_room == 0 || TotalPrice_room > TotalPrice1)
                                                 {
-                                                    TotalPrice_room = Math.Round(Convert.ToDecimal(TotalPrice1), 2);
+                                                    TotalPrice_room = Math.Round(TotalPrice1, 2);
                                                     RoomsType roomtype = new RoomsType();
                                                     CancelPenaltiesType RoomcancelPenalties = new CancelPenaltiesType();
                                                     var cancelpolicies = innerNode.SelectNodes("CancellationDetails/FULL_CANCELLATION_DETAILS");
@@ -503,7 +503,6 @@ namespace HotelSources
                                                             else
                                                             {
                                                                 cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedAmount;
-                                                                decimal PricePerNight = Convert.ToDecimal(TotalPrice_room);
                                                                 // Fixed penalty is room price divided by stay
                                                                 // nights, times the nights taken from the text,
                                                                 // times the percent found after the second 'x'. For
@@ -511,7 +510,7 @@ namespace HotelSources
                                                                 // 50%: 100 × 1 × 50 / 100 = 50.00. This amount is
                                                                 // not multiplied by ConversionRate, while the nights
                                                                 // branch above is.
-                                                                decimal PriceToTravco = PricePerNight / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
+                                                                decimal PriceToTravco = TotalPrice_room / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
                                                                 cancelPenalty.AmountPercent.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
 
                                                                 cnl.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
@@ -519,7 +518,7 @@ namespace HotelSources
                                                             // Penalty end is check-in minus the agent's
                                                             // prepayment deadline, clamped so it is never before
                                                             // today.
-                                                            cnl.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                                            cnl.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                                             // Penalty start is EFFECTIVE_FROM minus
                                                             // NO_OF_DAYS_BEFORE_ARRIVAL minus the prepayment
                                                             // deadline, clamped to today. A start of today with
@@ -528,7 +527,7 @@ namespace HotelSources
                                                             cnl.Start = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                                             cnl.Room = i.ToString();
                                                             CanDetails.Add(cnl);
-                                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = _searchRequest.Request.StayDateRange.Start;
                                                             CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, nights < LastCancellationDate ? LastCancellationDate : nights, traceid, "Travco", ref lstCancels);
                                                         }
                                                         RoomcancelPenalties.CancelPenalties = lstCancels.ToArray();
@@ -538,8 +537,8 @@ namespace HotelSources
                                                     {
                                                         CommonCancelPolicy cnl = new CommonCancelPolicy();
                                                         cnl.Amount = Math.Round((TotalPrice_room * ConversionRate), 2);
-                                                        cnl.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
-                                                        cnl.Start = Convert.ToDateTime(DateTime.Now);
+                                                        cnl.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                                        cnl.Start = DateTime.Now;
                                                         cnl.Room = "0";
                                                         CanDetails.Add(cnl);
                                                         CancelPolicy.getDefaultCancelPolicy(ref RoomcancelPenalties, _searchRequest.Request.StayDateRange.End);
@@ -566,20 +565,20 @@ namespace HotelSources
                                     // With a meal filter, TotalPrice is set only when the mapped
                                     // board is in the filter. Otherwise it stays 0 and the hotel
                                     // is dropped at the TotalPrice > 0 check.
-                                    if (TotalPrice == 0 || TotalPrice > Convert.ToDecimal(TotalPrice_multirooms))
+                                    if (TotalPrice == 0 || TotalPrice > TotalPrice_multirooms)
                                     {
-                                        meal = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.ToString().Trim()) : "Room Only");
+                                        meal = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.Trim()) : "Room Only");
 
                                         if (string.IsNullOrEmpty(_searchRequest.Request.MealType))
                                         {
-                                            TotalPrice = Math.Round(Convert.ToDecimal(TotalPrice_multirooms), 2);
+                                            TotalPrice = Math.Round(TotalPrice_multirooms, 2);
                                             meals = meal;
                                         }
                                         else
                                         {
                                             if (_searchRequest.Request.MealType.ToUpper().Split(',').Contains(meal))
                                             {
-                                                TotalPrice = Math.Round(Convert.ToDecimal(TotalPrice_multirooms), 2);
+                                                TotalPrice = Math.Round(TotalPrice_multirooms, 2);
                                                 meals = meal;
                                             }
                                         }
@@ -593,7 +592,7 @@ namespace HotelSources
                             // filter.
                             foreach (XmlNode innerNode in hotel.SelectNodes("SubHotelData"))
                             {
-                                meal = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.ToString().Trim()) : "Room Only");
+                                meal = MapHotelBoardBasis.GetMappedBoardBasis(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? GetMeal(innerNode.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText.Trim()) : "Room Only");
 
                                 if (string.IsNullOrEmpty(_searchRequest.Request.MealType) || _searchRequest.Request.MealType.ToUpper().Split(',').Contains(meal))
                                 {
@@ -939,17 +938,16 @@ namespace HotelSources
                                             else
                                             {
                                                 cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedAmount;
-                                                decimal PricePerNight = Convert.ToDecimal(roomtype.TotalPrice);
-                                                decimal PriceToTravco = PricePerNight / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
+                                                decimal PriceToTravco = roomtype.TotalPrice / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
                                                 cancelPenalty.AmountPercent.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
 
                                                 cnl.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                             }
-                                            cnl.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                            cnl.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                             cnl.Start = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                             cnl.Room = i.ToString();
                                             CanDetails.Add(cnl);
-                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
+                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = _searchRequest.Request.StayDateRange.Start;
                                             CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, nights < LastCancellationDate ? LastCancellationDate : nights, traceid, "Travco", ref lstCancels);
                                         }
                                         RoomcancelPenalties.CancelPenalties = lstCancels.ToArray();
@@ -959,8 +957,8 @@ namespace HotelSources
                                     {
                                         CommonCancelPolicy cnl = new CommonCancelPolicy();
                                         cnl.Amount = Math.Round((roomtype.TotalPrice * ConversionRate), 2);
-                                        cnl.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                        cnl.Start = Convert.ToDateTime(DateTime.Now);
+                                        cnl.End = _searchRequest.Request.StayDateRange.Start;
+                                        cnl.Start = DateTime.Now;
                                         cnl.Room = "0";
                                         CanDetails.Add(cnl);
                                         CancelPolicy.getDefaultCancelPolicy(ref RoomcancelPenalties, _searchRequest.Request.StayDateRange.End);
@@ -1002,8 +1000,8 @@ namespace HotelSources
                                                     Amount = 0,
                                                     BasisType = AmountPercentTypeBasisType.FixedAmount
                                                 },
-                                                Start = Convert.ToDateTime(DateTime.Now.Date).Date,
-                                                End = Convert.ToDateTime(dates[0].Date).Date.AddDays(-1)
+                                                Start = DateTime.Now.Date,
+                                                End = dates[0].Date.AddDays(-1)
                                             };
                                             defaultCanPoList.Add(firstDayCParray);
 
@@ -1014,7 +1012,7 @@ namespace HotelSources
                                     {
                                         // Sums the amounts of all policies whose window covers
                                         // this date range.
-                                        List<CommonCancelPolicy> lstcans = CanDetails.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                                        List<CommonCancelPolicy> lstcans = CanDetails.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
                                         CancelPenaltyType canpoTemp = new CancelPenaltyType()
                                         {
                                             AmountPercent = new AmountPercentType()
@@ -1022,8 +1020,8 @@ namespace HotelSources
                                                 Amount = lstcans.Sum(o => o.Amount),
                                                 BasisType = AmountPercentTypeBasisType.FixedAmount
                                             },
-                                            Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date,
-                                            End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date
+                                            Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date,
+                                            End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date
                                         };
                                         defaultCanPoList.Add(canpoTemp);
                                     }
@@ -1042,8 +1040,8 @@ namespace HotelSources
                                                     Amount = defaultCanPoList[0].AmountPercent.Amount,
                                                     BasisType = AmountPercentTypeBasisType.FixedAmount
                                                 },
-                                                Start = Convert.ToDateTime(DateTime.Now.Date).Date,
-                                                End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date
+                                                Start = DateTime.Now.Date,
+                                                End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date
                                             };
                                             defaultCanPoList.Clear();
                                             defaultCanPoList.Add(cpTemp);
@@ -1087,7 +1085,7 @@ namespace HotelSources
                                     // policy.
                                     RoomcancelPenalties.CancelPenalties.Where(x => x.AmountPercent != null).ToList().ForEach(x =>
                                     {
-                                        x.AmountPercent.Amount = Convert.ToDecimal(roomtype.TotalPrice);
+                                        x.AmountPercent.Amount = roomtype.TotalPrice;
                                         x.AmountPercent.Percent = 0;
                                         x.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedAmount;
                                     });
@@ -1103,7 +1101,7 @@ namespace HotelSources
                                     // every room maps into the filter.
                                     if (!string.IsNullOrEmpty(meal))
                                     {
-                                        var filteredboards = list_boards.Where(o => meal.ToString().ToUpper().Split(',').Contains(MapHotelBoardBasis.GetMappedBoardBasis(o.ToUpper()))).ToList();
+                                        var filteredboards = list_boards.Where(o => meal.ToUpper().Split(',').Contains(MapHotelBoardBasis.GetMappedBoardBasis(o.ToUpper()))).ToList();
                                         if (Rooms.Count() == filteredboards.Count())
                                             listRoomType.Add(roomtype);
                                     }
@@ -1325,7 +1323,7 @@ namespace HotelSources
                 {
                     Audit.HotelBookingLog(traceid, EventType.HotelBook.ToString(), "Travco:- error while generating book request: Exception- " + exp.Message, "", "", false);
                 }
-                if (RequestData != string.Empty && Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(RequestData, ref ResponseData))
+                if (RequestData != string.Empty && System.Configuration.ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(RequestData, ref ResponseData))
                 {
                     try
                     {
@@ -1345,7 +1343,7 @@ namespace HotelSources
                     Audit.HotelBookingLog(traceid, EventType.HotelBook.ToString(), "exception while supplier booking interation", "Request:-" + MaskCredentials(RequestData) + " Response:-" + ResponseData, "Travco", false);
                 }
                 Audit.SaveXml("Travco/Booking/RS_" + traceid, ResponseData);
-                if (Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1") Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "Travco");
+                if (System.Configuration.ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1") Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "Travco");
             }
             else
                 Audit.HotelBookingLog(traceid, EventType.HotelBook.ToString(), "Credentials Not Found", string.Empty, "Travco", false);
@@ -1364,7 +1362,7 @@ namespace HotelSources
             RequestXml.Append("xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:noNamespaceSchemaLocation='http://xmlv7.travco.co.uk/trlink/schema/HBookingV6Snd.xsd'>");
             RequestXml.Append("<HEADER NeedHotelMessages='YES'>");
             RequestXml.Append("<INTERNAL_CODE1>DWEBCN</INTERNAL_CODE1>");
-            RequestXml.Append("<INTERNAL_CODE2>" + String.Format("{0:ddMMyyyyHHmmss}", Convert.ToDateTime(DateTime.Now)) + "</INTERNAL_CODE2>");
+            RequestXml.Append("<INTERNAL_CODE2>" + String.Format("{0:ddMMyyyyHHmmss}", DateTime.Now) + "</INTERNAL_CODE2>");
             RequestXml.Append("<INTERNAL_CODE3></INTERNAL_CODE3>");
             RequestXml.Append("<INTERNAL_CODE4>" + DateTime.Now.ToString("dd-MMM-yyyy") + "</INTERNAL_CODE4>");
             RequestXml.Append("<INTERNAL_CODE5>DWEBRS</INTERNAL_CODE5>");
@@ -1444,7 +1442,7 @@ namespace HotelSources
                 // positional.
                 RequestXml.Append("<PAX_NAME>" + SecurityElement.Escape(BookRequest.Rooms[j].Adults[0].LastName.ToUpper()) + "/" + SecurityElement.Escape(BookRequest.Rooms[j].Adults[0].FirstName.ToUpper()) + "/" + SecurityElement.Escape(BookRequest.Rooms[j].Adults[0].Title.ToUpper()) + "</PAX_NAME>");
                 RequestXml.Append("<REF_NO></REF_NO>");
-                RequestXml.Append("<OUR_REF_NO>" + SecurityElement.Escape(Convert.ToString(BookRequest.FileBookingId)) + "</OUR_REF_NO>");
+                RequestXml.Append("<OUR_REF_NO>" + SecurityElement.Escape(BookRequest.FileBookingId) + "</OUR_REF_NO>");
                 if (!string.IsNullOrEmpty(BookRequest.Remarks))
                     RequestXml.Append("<COMMENTS>" + SecurityElement.Escape(BookRequest.Remarks) + "</COMMENTS>");
                 RequestXml.Append("<AGENT_COMMENTS></AGENT_COMMENTS>");
@@ -1526,11 +1524,10 @@ namespace HotelSources
                                             // This uses the converted supplier total, unlike
                                             // search pricing, which uses the unconverted room
                                             // price.
-                                            decimal PricePerNight = Convert.ToDecimal(TotalPrice * ConversionRate);
-                                            decimal PriceToTravco = PricePerNight / Convert.ToDecimal(BookingRQ.StayDateRange.End.Subtract(BookingRQ.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
+                                            decimal PriceToTravco = TotalPrice * ConversionRate / Convert.ToDecimal(BookingRQ.StayDateRange.End.Subtract(BookingRQ.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
                                             CP.AmountPercent.Amount = Math.Round(((PriceToTravco) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                         }
-                                        DateTime LastCancellationDate = Convert.ToDateTime(node.SelectSingleNode("CANCELLATION_DETAILS/@LAST_POSSIBLE_CANCELLATION_DATE").InnerText), nights = Convert.ToDateTime(BookingRQ.StayDateRange.Start);
+                                        DateTime LastCancellationDate = Convert.ToDateTime(node.SelectSingleNode("CANCELLATION_DETAILS/@LAST_POSSIBLE_CANCELLATION_DATE").InnerText), nights = BookingRQ.StayDateRange.Start;
                                         CancelPolicy.getCancelPolicyDeadLine(ref CP, BookingRQ.Agent, LastCancellationDate, nights, traceid, "Travco", ref lstCancels);
                                     }
                                 }
@@ -1642,7 +1639,7 @@ namespace HotelSources
                     RoomRequest.Append("<BOOKING type='HB' lang='en-GB'  returnURLNeed='no' returnURL='http://' AGENTCODE='" + _userName + "' AGENTPASSWORD='" + _password + "' xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:noNamespaceSchemaLocation='http://xmlv5test.travco.co.uk/trlink/schema/HBookingV6Snd.xsd'>");
                     RoomRequest.Append("<HEADER>");
                     RoomRequest.Append("<INTERNAL_CODE1>DWEBCN</INTERNAL_CODE1>");
-                    RoomRequest.Append("<INTERNAL_CODE2>" + String.Format("{0:ddMMyyyyHHmmss}", Convert.ToDateTime(DateTime.Now)) + "</INTERNAL_CODE2>");
+                    RoomRequest.Append("<INTERNAL_CODE2>" + String.Format("{0:ddMMyyyyHHmmss}", DateTime.Now) + "</INTERNAL_CODE2>");
                     RoomRequest.Append("<INTERNAL_CODE3></INTERNAL_CODE3>");
                     RoomRequest.Append("<INTERNAL_CODE4>" + DateTime.Now.ToString("dd-MMM-yyyy") + "</INTERNAL_CODE4>");
                     RoomRequest.Append("<INTERNAL_CODE5>DWEBRS</INTERNAL_CODE5>");
@@ -1673,7 +1670,7 @@ namespace HotelSources
                         {
                             finalRes = string.Empty;
                             Audit.SaveXml("Travco/Cancel/RS_" + CancelRequest.CancelId + "_" + traceid, Response);
-                            if (Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1") Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "Travco");
+                            if (System.Configuration.ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1") Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "Travco");
 
                             XmlDocument doc = new XmlDocument();
                             doc.XmlResolver = null;
