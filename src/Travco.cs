@@ -197,7 +197,7 @@ namespace HotelSources
             // the 5 adds a bed and the 14 raises the count to 3, so the room is sent as a triple
             // with one extra bed. With ages "14,5" the count is already 3 when the 5 is read, so
             // no bed is added. The order of the ages therefore changes the request.
-            int Single = 0, Double = 0, Triple = 0, Quad = 0, Twin = 0, AdultAsChildCount = 0, TotalChildInRoom = 0;
+            int Single = 0, Double = 0, Triple = 0, Quad = 0, ExtraBeds = 0, AdultAsChildCount = 0, TotalChildInRoom = 0;
             foreach (RoomStayCandidatesType innerRequest in _searchRequest.Request.Rooms)
             {
                 GuestCountType Childs = innerRequest.GuestCounts.Where(x => x.PaxCode == "8").FirstOrDefault();
@@ -215,7 +215,7 @@ namespace HotelSources
                         else
                         {
                             if (AdultAsChildCount == 2)
-                                Twin++;
+                                ExtraBeds++;
                         }
                     }
 
@@ -233,9 +233,9 @@ namespace HotelSources
                 }
             }
 
-            // Only non-zero room counts become attributes. Twin counts extra beds per child, not
+            // Only non-zero room counts become attributes. ExtraBeds counts extra beds per child, not
             // per room.
-            RequestXml.Append("<ROOMS_DATA " + (Single != 0 ? "SINGLE_ROOMS='" + Single.ToString() + "'" : "") + (Double != 0 ? " DOUBLE_ROOMS='" + Double.ToString() + "'" : "") + (Triple != 0 ? " TRIPLE_ROOMS='" + Triple.ToString() + "'" : "") + (Quad != 0 ? " QUAD_ROOMS='" + Quad.ToString() + "'" : "") + " " + (Twin != 0 ? " DOUBLE_EXTRA_BEDS='" + Twin.ToString() + "'" : "") + "/>");
+            RequestXml.Append("<ROOMS_DATA " + (Single != 0 ? "SINGLE_ROOMS='" + Single.ToString() + "'" : "") + (Double != 0 ? " DOUBLE_ROOMS='" + Double.ToString() + "'" : "") + (Triple != 0 ? " TRIPLE_ROOMS='" + Triple.ToString() + "'" : "") + (Quad != 0 ? " QUAD_ROOMS='" + Quad.ToString() + "'" : "") + " " + (ExtraBeds != 0 ? " DOUBLE_EXTRA_BEDS='" + ExtraBeds.ToString() + "'" : "") + "/>");
             // The "MMM" format uses the current culture's month abbreviations.
             RequestXml.Append("<DATE_DATA CHECK_IN_DATE='" + _searchRequest.Request.StayDateRange.Start.ToString("dd/MMM/yyyy") + "' CHECK_OUT_DATE='" + _searchRequest.Request.StayDateRange.End.ToString("dd/MMM/yyyy") + "'/>");
             RequestXml.Append("<OPTIONAL_DATA NeedReductionAmount='YES' NeedHotelMessages='YES' NeedFreeNightDetails='YES' SortingOrder='Low'/>");
@@ -322,9 +322,9 @@ namespace HotelSources
                     if (node != null)
                     {
                         decimal TotalPrice = 0;
-                        decimal TotalPrice1 = 0;
+                        decimal TotalPrice_row = 0;
                         string meal = string.Empty;
-                        string meals = string.Empty;
+                        string pricedMeal = string.Empty;
                         decimal TotalPrice_multirooms = 0;
                         decimal TotalPrice_room = 0;
                         int AdultAsChildInRoom = 0;
@@ -414,7 +414,7 @@ namespace HotelSources
                             // Price selection
 
                             TotalPrice = 0;
-                            meals = string.Empty;
+                            pricedMeal = string.Empty;
                             meal = string.Empty;
                             var CanDetails = new List<CommonCancelPolicy>();
                             bool roomNotFound = false;
@@ -426,7 +426,7 @@ namespace HotelSources
                                 {
                                     TotalPrice_multirooms = 0;
                                     TotalPrice_room = 0;
-                                    TotalPrice1 = 0;
+                                    TotalPrice_row = 0;
                                     AdultAsChildInRoom = 0;
                                     childExtraBedInRoom = 0;
                                     // Every requested room must find at least one matching
@@ -460,22 +460,22 @@ namespace HotelSources
                                         // age rule as GetSearchRQ, so a room such as 2 adults plus
                                         // a 5-year-old matches ROOM_PAX='2' and
                                         // NO_OF_EXTRA_BEDS='1'.
-                                        var rm = innerNode.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildInRoom.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]");
-                                        if (rm.Count > 0)
+                                        var roomRows = innerNode.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildInRoom.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]");
+                                        if (roomRows.Count > 0)
                                         {
-                                            foreach (XmlNode rest in rm)
+                                            foreach (XmlNode roomRow in roomRows)
                                             {
                                                 // Room price is ADULT_PRICE times adult-equivalents
                                                 // plus CHILD_PRICE. For example, 50.00 × 2 + 20.00
                                                 // gives 120.00.
-                                                TotalPrice1 = (Convert.ToDecimal(rest.Attributes["ADULT_PRICE"].InnerText) * AdultAsChildInRoom) + Convert.ToDecimal((rest.Attributes["CHILD_PRICE"].InnerText != "0.00" ? rest.Attributes["CHILD_PRICE"].InnerText : "0"));
+                                                TotalPrice_row = (Convert.ToDecimal(roomRow.Attributes["ADULT_PRICE"].InnerText) * AdultAsChildInRoom) + Convert.ToDecimal((roomRow.Attributes["CHILD_PRICE"].InnerText != "0.00" ? roomRow.Attributes["CHILD_PRICE"].InnerText : "0"));
 
                                                 // Keeps the cheapest matching ROOM_DATA for this
                                                 // room. The cancellation data is rebuilt every time
                                                 // a cheaper row replaces the current one.
-                                                if (TotalPrice_room == 0 || TotalPrice_room > TotalPrice1)
+                                                if (TotalPrice_room == 0 || TotalPrice_room > TotalPrice_row)
                                                 {
-                                                    TotalPrice_room = Math.Round(TotalPrice1, 2);
+                                                    TotalPrice_room = Math.Round(TotalPrice_row, 2);
                                                     RoomsType roomtype = new RoomsType();
                                                     CancelPenaltiesType RoomcancelPenalties = new CancelPenaltiesType();
                                                     var cancelpolicies = innerNode.SelectNodes("CancellationDetails/FULL_CANCELLATION_DETAILS");
@@ -510,10 +510,10 @@ namespace HotelSources
                                                                 // 50%: 100 × 1 × 50 / 100 = 50.00. This amount is
                                                                 // not multiplied by ConversionRate, while the nights
                                                                 // branch above is.
-                                                                decimal PriceToTravco = TotalPrice_room / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
-                                                                cancelPenalty.AmountPercent.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
+                                                                decimal NightsPrice = TotalPrice_room / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
+                                                                cancelPenalty.AmountPercent.Amount = Math.Round((NightsPrice * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
 
-                                                                cnl.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
+                                                                cnl.Amount = Math.Round((NightsPrice * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                                             }
                                                             // Penalty end is check-in minus the agent's
                                                             // prepayment deadline, clamped so it is never before
@@ -527,8 +527,8 @@ namespace HotelSources
                                                             cnl.Start = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline) < DateTime.Now ? DateTime.Now.Date : Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                                             cnl.Room = i.ToString();
                                                             CanDetails.Add(cnl);
-                                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = _searchRequest.Request.StayDateRange.Start;
-                                                            CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, nights < LastCancellationDate ? LastCancellationDate : nights, traceid, "Travco", ref lstCancels);
+                                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), checkIn = _searchRequest.Request.StayDateRange.Start;
+                                                            CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, checkIn < LastCancellationDate ? LastCancellationDate : checkIn, traceid, "Travco", ref lstCancels);
                                                         }
                                                         RoomcancelPenalties.CancelPenalties = lstCancels.ToArray();
 
@@ -572,14 +572,14 @@ namespace HotelSources
                                         if (string.IsNullOrEmpty(_searchRequest.Request.MealType))
                                         {
                                             TotalPrice = Math.Round(TotalPrice_multirooms, 2);
-                                            meals = meal;
+                                            pricedMeal = meal;
                                         }
                                         else
                                         {
                                             if (_searchRequest.Request.MealType.ToUpper().Split(',').Contains(meal))
                                             {
                                                 TotalPrice = Math.Round(TotalPrice_multirooms, 2);
-                                                meals = meal;
+                                                pricedMeal = meal;
                                             }
                                         }
                                     }
@@ -611,8 +611,8 @@ namespace HotelSources
 
                                 // Records the board of the priced rate in BedType, without
                                 // duplicates.
-                                if (hotelStay.BasicPropertyInfo.BedType == null || !hotelStay.BasicPropertyInfo.BedType.Contains(meals))
-                                    hotelStay.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(hotelStay.BasicPropertyInfo.BedType) ? "," : "") + meals;
+                                if (hotelStay.BasicPropertyInfo.BedType == null || !hotelStay.BasicPropertyInfo.BedType.Contains(pricedMeal))
+                                    hotelStay.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(hotelStay.BasicPropertyInfo.BedType) ? "," : "") + pricedMeal;
 
                                 ++ParseCount;
 
@@ -707,7 +707,7 @@ namespace HotelSources
                 // hotelId is "GT hotel id|supplier hotel code|optional meal filter". At least two
                 // parts are required.
                 var parts = hotelId.Split('|');
-                string HotelId = parts[0];
+                string GTHotelId = parts[0];
                 string hotelCode = parts[1];
 
                 string meal = string.Empty;
@@ -764,7 +764,7 @@ namespace HotelSources
                                 // Replaces the cached city-wide static data on _searchRequest with
                                 // this hotel's data.
                                 HotelStaticData obj = new HotelStaticData();
-                                obj.GTHotelId = HotelId;
+                                obj.GTHotelId = GTHotelId;
                                 _searchRequest.dsHotelData = obj.GetHotelDetailByGTHotelId();
                                 if (_searchRequest.dsHotelData != null)
                                     HotelProperty.GetHotelData(ref RoomRS, _searchRequest.dsHotelData, ref RoomAmenities, ref OtherAmenities);
@@ -833,15 +833,15 @@ namespace HotelSources
                 List<string> roomnames = new List<string>();
                 List<string> list_boards = new List<string>();
                 RoomsType roomtype = new RoomsType();
-                GuestCountType Adult = Rooms[0].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault();
+                GuestCountType Childs = Rooms[0].GuestCounts.Where(a => a.PaxCode == "8").FirstOrDefault();
 
                 int AdultAsChildInRoom = Convert.ToInt16(Rooms[0].GuestCounts.Where(a => a.PaxCode == "10").FirstOrDefault().Count);
                 int childExtraBedInRoom = 0;
-                if (Adult != null)
+                if (Childs != null)
                 {
-                    for (int count = 0; count < Adult.Age.Split(',').Count(); count++)
+                    for (int count = 0; count < Childs.Age.Split(',').Count(); count++)
                     {
-                        if (Convert.ToInt32(Adult.Age.Split(',')[count]) > 11)
+                        if (Convert.ToInt32(Childs.Age.Split(',')[count]) > 11)
                         {
                             AdultAsChildInRoom++;
                         }
@@ -855,44 +855,44 @@ namespace HotelSources
                     }
 
                 }
-                foreach (XmlNode hotel_node in hotel.SelectNodes("SubHotelData"))
+                foreach (XmlNode subHotel in hotel.SelectNodes("SubHotelData"))
                 {
-                    foreach (XmlNode bases in hotel_node.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildInRoom.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]"))
+                    foreach (XmlNode room1Row in subHotel.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildInRoom.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]"))
                     {
-                        int Adults = 0;
-                        XmlNodeList trooms = CommonMethod(Rooms, hotel_node, 1, ref Adults);
-                        // When CommonMethod returns null (no such room), the loop still runs once
+                        int room2Adults = 0;
+                        XmlNodeList room2Rows = GetRoomRows(Rooms, subHotel, 1, ref room2Adults);
+                        // When GetRoomRows returns null (no such room), the loop still runs once
                         // with index 0, so single-room requests yield offers. Item is not called
                         // on a null list because of the room-count checks below.
-                        for (int roomnumber = 0; roomnumber <= (trooms == null ? 0 : trooms.Count - 1); roomnumber++)
+                        for (int room2 = 0; room2 <= (room2Rows == null ? 0 : room2Rows.Count - 1); room2++)
                         {
-                            int Adult2 = 0;
-                            XmlNodeList Troomstype = CommonMethod(Rooms, hotel_node, 2, ref Adult2);
-                            for (int roomnumber2 = 0; roomnumber2 <= (Troomstype == null ? 0 : Troomstype.Count - 1); roomnumber2++)
+                            int room3Adults = 0;
+                            XmlNodeList room3Rows = GetRoomRows(Rooms, subHotel, 2, ref room3Adults);
+                            for (int room3 = 0; room3 <= (room3Rows == null ? 0 : room3Rows.Count - 1); room3++)
                             {
-                                int Adult3 = 0;
-                                XmlNodeList Troomstype3 = CommonMethod(Rooms, hotel_node, 3, ref Adult3);
-                                for (int roomnumber3 = 0; roomnumber3 <= (Troomstype3 == null ? 0 : Troomstype3.Count - 1); roomnumber3++)
+                                int room4Adults = 0;
+                                XmlNodeList room4Rows = GetRoomRows(Rooms, subHotel, 3, ref room4Adults);
+                                for (int room4 = 0; room4 <= (room4Rows == null ? 0 : room4Rows.Count - 1); room4++)
                                 {
                                     roomtype = new RoomsType();
 
                                     roomtype.Status = "CheckRates";
                                     roomnames = new List<string>();
                                     list_boards = new List<string>();
-                                    GetRoomType(ref roomtype, hotel_node, bases, AdultAsChildInRoom, hotel_node.Attributes["CURRENCY_CODE"].InnerText);
+                                    GetRoomType(ref roomtype, subHotel, room1Row, AdultAsChildInRoom, subHotel.Attributes["CURRENCY_CODE"].InnerText);
                                     // for 2 Rooms
                                     if (Rooms.Count() > 1)
                                     {
-                                        GetRoomType(ref roomtype, hotel_node, trooms.Item(roomnumber), Adults, hotel_node.Attributes["CURRENCY_CODE"].InnerText);
+                                        GetRoomType(ref roomtype, subHotel, room2Rows.Item(room2), room2Adults, subHotel.Attributes["CURRENCY_CODE"].InnerText);
                                         // for 3 Rooms
                                         if (Rooms.Count() > 2)
                                         {
-                                            GetRoomType(ref roomtype, hotel_node, Troomstype.Item(roomnumber2), Adult2, hotel_node.Attributes["CURRENCY_CODE"].InnerText);
+                                            GetRoomType(ref roomtype, subHotel, room3Rows.Item(room3), room3Adults, subHotel.Attributes["CURRENCY_CODE"].InnerText);
                                         }
                                         // for 4 Rooms
                                         if (Rooms.Count() > 3)
                                         {
-                                            GetRoomType(ref roomtype, hotel_node, Troomstype3.Item(roomnumber3), Adult3, hotel_node.Attributes["CURRENCY_CODE"].InnerText);
+                                            GetRoomType(ref roomtype, subHotel, room4Rows.Item(room4), room4Adults, subHotel.Attributes["CURRENCY_CODE"].InnerText);
                                         }
                                     }
 
@@ -915,7 +915,7 @@ namespace HotelSources
 
                                     #region canpolicy
                                     CancelPenaltiesType RoomcancelPenalties = new CancelPenaltiesType();
-                                    var cancelpolicies = hotel_node.SelectNodes("CancellationDetails/FULL_CANCELLATION_DETAILS");
+                                    var cancelpolicies = subHotel.SelectNodes("CancellationDetails/FULL_CANCELLATION_DETAILS");
                                     List<CommonCancelPolicy> CanDetails = new List<CommonCancelPolicy>();
                                     if (cancelpolicies != null && cancelpolicies.Count > 0)
                                     {
@@ -938,17 +938,17 @@ namespace HotelSources
                                             else
                                             {
                                                 cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedAmount;
-                                                decimal PriceToTravco = roomtype.TotalPrice / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
-                                                cancelPenalty.AmountPercent.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
+                                                decimal NightsPrice = roomtype.TotalPrice / Convert.ToDecimal(_searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days) * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('-')[1].Remove(2));
+                                                cancelPenalty.AmountPercent.Amount = Math.Round((NightsPrice * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
 
-                                                cnl.Amount = Math.Round((PriceToTravco * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
+                                                cnl.Amount = Math.Round((NightsPrice * Convert.ToDecimal(cancelnode.SelectSingleNode("DETAILS/FULL_CANCELLATION_POLICY").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                             }
                                             cnl.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                             cnl.Start = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/@EFFECTIVE_FROM").InnerText).AddDays(-Convert.ToInt32(cancelnode.SelectSingleNode("DETAILS/@NO_OF_DAYS_BEFORE_ARRIVAL").InnerText)).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                             cnl.Room = i.ToString();
                                             CanDetails.Add(cnl);
-                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), nights = _searchRequest.Request.StayDateRange.Start;
-                                            CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, nights < LastCancellationDate ? LastCancellationDate : nights, traceid, "Travco", ref lstCancels);
+                                            DateTime LastCancellationDate = Convert.ToDateTime(cancelnode.SelectSingleNode("DETAILS/MESSAGE/@LAST_DATE_BY_WHICH_TO_CANCEL").InnerText), checkIn = _searchRequest.Request.StayDateRange.Start;
+                                            CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, this._searchRequest.Agent, LastCancellationDate, checkIn < LastCancellationDate ? LastCancellationDate : checkIn, traceid, "Travco", ref lstCancels);
                                         }
                                         RoomcancelPenalties.CancelPenalties = lstCancels.ToArray();
 
@@ -993,7 +993,7 @@ namespace HotelSources
                                         List<DateTime> dates = CanDetails.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
                                         if (dates[0].Date > DateTime.Now.Date)
                                         {
-                                            CancelPenaltyType firstDayCParray = new CancelPenaltyType()
+                                            CancelPenaltyType firstDayPenalty = new CancelPenaltyType()
                                             {
                                                 AmountPercent = new AmountPercentType()
                                                 {
@@ -1003,7 +1003,7 @@ namespace HotelSources
                                                 Start = DateTime.Now.Date,
                                                 End = dates[0].Date.AddDays(-1)
                                             };
-                                            defaultCanPoList.Add(firstDayCParray);
+                                            defaultCanPoList.Add(firstDayPenalty);
 
                                         }
                                     }
@@ -1066,7 +1066,7 @@ namespace HotelSources
                                     // so it stays in the supplier currency. CheckRatesRS decodes
                                     // the last '|' field and compares it with the rechecked
                                     // supplier total.
-                                    string selectedData = "|" + EncryptInfo(Convert.ToString(roomtype.TotalPrice), hotel_node.Attributes["CURRENCY_CODE"].InnerText.Replace("PDS", "GBP"), result) + "";
+                                    string selectedData = "|" + EncodeInfo(Convert.ToString(roomtype.TotalPrice), subHotel.Attributes["CURRENCY_CODE"].InnerText.Replace("PDS", "GBP"), result) + "";
                                     roomtype.RoomTypeCode = roomtype.RoomTypeCode + "|" + SourceId + "" + selectedData + "";
                                     roomtype.TotalPrice = Math.Round((roomtype.TotalPrice) * ConversionRate, 2);
 
@@ -1125,27 +1125,27 @@ namespace HotelSources
         /// Appends one room to the combined offer: name with '^', board with ',', code segment with
         /// '^', and price added to the total.
         /// </summary>
-        private void GetRoomType(ref RoomsType roomtype, XmlNode room, XmlNode bases, int Adults, string Currency)
+        private void GetRoomType(ref RoomsType roomtype, XmlNode subHotel, XmlNode roomRow, int Adults, string Currency)
         {
-            roomtype.RoomType += (string.IsNullOrEmpty(roomtype.RoomType) ? "" : "^") + bases.SelectSingleNode("ROOM_NAME").InnerText.Trim();
+            roomtype.RoomType += (string.IsNullOrEmpty(roomtype.RoomType) ? "" : "^") + roomRow.SelectSingleNode("ROOM_NAME").InnerText.Trim();
 
 
             string fullCanPolicy;
-            if ((room.SelectSingleNode("RatePlanDetails/RatePlanDescription") != null && room.SelectSingleNode("RatePlanDetails/RatePlanDescription").InnerText != ""))
+            if ((subHotel.SelectSingleNode("RatePlanDetails/RatePlanDescription") != null && subHotel.SelectSingleNode("RatePlanDetails/RatePlanDescription").InnerText != ""))
             {
-                fullCanPolicy = room.SelectSingleNode("RatePlanDetails/RatePlanDescription").InnerText;
+                fullCanPolicy = subHotel.SelectSingleNode("RatePlanDetails/RatePlanDescription").InnerText;
                 if (string.IsNullOrEmpty(roomtype.AdditionalDetails) || !roomtype.AdditionalDetails.Contains(fullCanPolicy))
                     roomtype.AdditionalDetails += (string.IsNullOrEmpty(roomtype.AdditionalDetails) ? "" : "<br/>") + fullCanPolicy;
             }
-            roomtype.BoardBasis += (string.IsNullOrEmpty(roomtype.BoardBasis) ? "" : ",") + GetMeal(room.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? room.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText : "ROOM ONLY");
+            roomtype.BoardBasis += (string.IsNullOrEmpty(roomtype.BoardBasis) ? "" : ",") + GetMeal(subHotel.SelectSingleNode("RatePlanDetails/@RatePlanCode") != null ? subHotel.SelectSingleNode("RatePlanDetails/@RatePlanCode").InnerText : "ROOM ONLY");
 
             // Each room segment is
             // CCHARGES_CODE|PRICE_CODE|ROOM_CODE|HOTEL_CODE|ROOM_PAX|EXTRA_BEDS, and segments are
             // joined by '^'. CheckRatesRQ reads indexes 3, 4 and 5, CheckRatesRS reads index 0,
             // and GetBookingRQ reads 1, 2 and 3, so field order must not change.
-            roomtype.RoomTypeCode += (!string.IsNullOrEmpty(roomtype.RoomTypeCode) ? "^" : "") + bases.Attributes["CCHARGES_CODE"].InnerText + "|" + bases.Attributes["PRICE_CODE"].InnerText + "|" + bases.Attributes["ROOM_CODE"].InnerText + "|" + room.Attributes["HOTEL_CODE"].InnerText + "|" + bases.Attributes["ROOM_PAX"].InnerText + "|" + (bases.Attributes["NO_OF_EXTRA_BEDS"] != null ? bases.Attributes["NO_OF_EXTRA_BEDS"].InnerText : "0");
+            roomtype.RoomTypeCode += (!string.IsNullOrEmpty(roomtype.RoomTypeCode) ? "^" : "") + roomRow.Attributes["CCHARGES_CODE"].InnerText + "|" + roomRow.Attributes["PRICE_CODE"].InnerText + "|" + roomRow.Attributes["ROOM_CODE"].InnerText + "|" + subHotel.Attributes["HOTEL_CODE"].InnerText + "|" + roomRow.Attributes["ROOM_PAX"].InnerText + "|" + (roomRow.Attributes["NO_OF_EXTRA_BEDS"] != null ? roomRow.Attributes["NO_OF_EXTRA_BEDS"].InnerText : "0");
             // The price here uses TOTAL_CHILD_PRICE, while search pricing uses CHILD_PRICE.
-            roomtype.TotalPrice += (Convert.ToDecimal(bases.Attributes["ADULT_PRICE"].InnerText) * Adults) + Convert.ToDecimal(bases.Attributes["TOTAL_CHILD_PRICE"] == null ? "0" : bases.Attributes["TOTAL_CHILD_PRICE"].InnerText);
+            roomtype.TotalPrice += (Convert.ToDecimal(roomRow.Attributes["ADULT_PRICE"].InnerText) * Adults) + Convert.ToDecimal(roomRow.Attributes["TOTAL_CHILD_PRICE"] == null ? "0" : roomRow.Attributes["TOTAL_CHILD_PRICE"].InnerText);
         }
 
         #endregion
@@ -1524,11 +1524,11 @@ namespace HotelSources
                                             // This uses the converted supplier total, unlike
                                             // search pricing, which uses the unconverted room
                                             // price.
-                                            decimal PriceToTravco = TotalPrice * ConversionRate / Convert.ToDecimal(BookingRQ.StayDateRange.End.Subtract(BookingRQ.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
-                                            CP.AmountPercent.Amount = Math.Round(((PriceToTravco) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
+                                            decimal NightsPrice = TotalPrice * ConversionRate / Convert.ToDecimal(BookingRQ.StayDateRange.End.Subtract(BookingRQ.StayDateRange.Start).Days) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('-')[1].Remove(2));
+                                            CP.AmountPercent.Amount = Math.Round(((NightsPrice) * Convert.ToDecimal(node.SelectSingleNode("CANCELLATION_DETAILS/CANCELLATION_CHARGE").InnerText.Split('x')[2].Replace("%", "")) / 100), 2);
                                         }
-                                        DateTime LastCancellationDate = Convert.ToDateTime(node.SelectSingleNode("CANCELLATION_DETAILS/@LAST_POSSIBLE_CANCELLATION_DATE").InnerText), nights = BookingRQ.StayDateRange.Start;
-                                        CancelPolicy.getCancelPolicyDeadLine(ref CP, BookingRQ.Agent, LastCancellationDate, nights, traceid, "Travco", ref lstCancels);
+                                        DateTime LastCancellationDate = Convert.ToDateTime(node.SelectSingleNode("CANCELLATION_DETAILS/@LAST_POSSIBLE_CANCELLATION_DATE").InnerText), checkIn = BookingRQ.StayDateRange.Start;
+                                        CancelPolicy.getCancelPolicyDeadLine(ref CP, BookingRQ.Agent, LastCancellationDate, checkIn, traceid, "Travco", ref lstCancels);
                                     }
                                 }
                                 lstpenalties.CancelPenalties = lstCancels.ToArray();
@@ -1601,29 +1601,29 @@ namespace HotelSources
             {
                 if (getCredentials(CancelRequest.AgentSupplierMapping))
                 {
-                    StringBuilder Room = new StringBuilder();
-                    StringBuilder Room1 = new StringBuilder();
-                    Room.Append("<BoikingDetailsRS>");
-                    Room1.Append("<BoikingDetailsRQ>");
+                    StringBuilder EnquiryResponses = new StringBuilder();
+                    StringBuilder EnquiryRequests = new StringBuilder();
+                    EnquiryResponses.Append("<BoikingDetailsRS>");
+                    EnquiryRequests.Append("<BoikingDetailsRQ>");
                     // One enquiry is sent per '&' room. Failed enquiries are left out of the
                     // combined document, so their rooms are not cancelled.
                     for (int i = 0; i < CancelRequest.SupplierRef.Split('&').Count(); i++)
                     {
                         string EnquiryRequest = Booking_BE(CancelRequest.SupplierRef.Split('&')[i]);
-                        Room1.Append(EnquiryRequest.Replace("<?xml version='1.0' encoding='UTF-8'?>", ""));
+                        EnquiryRequests.Append(EnquiryRequest.Replace("<?xml version='1.0' encoding='UTF-8'?>", ""));
                         if (GetSupplierRS(EnquiryRequest, ref Response))
                         {
-                            Room.Append(Response);
+                            EnquiryResponses.Append(Response);
                         }
                     }
 
-                    Room1.Append("</BoikingDetailsRQ>");
-                    Room.Append("</BoikingDetailsRS>");
-                    Audit.SaveXml("Travco/Cancel/BookingD_RQ_" + CancelRequest.CancelId + "_" + traceid, MaskCredentials(Room1.ToString()));
-                    Audit.SaveXml("Travco/Cancel/BookingD_RS_" + CancelRequest.CancelId + "_" + traceid, Room.ToString());
+                    EnquiryRequests.Append("</BoikingDetailsRQ>");
+                    EnquiryResponses.Append("</BoikingDetailsRS>");
+                    Audit.SaveXml("Travco/Cancel/BookingD_RQ_" + CancelRequest.CancelId + "_" + traceid, MaskCredentials(EnquiryRequests.ToString()));
+                    Audit.SaveXml("Travco/Cancel/BookingD_RS_" + CancelRequest.CancelId + "_" + traceid, EnquiryResponses.ToString());
                     XmlDocument xmldoc = new XmlDocument();
                     xmldoc.XmlResolver = null;
-                    xmldoc.LoadXml(Room.ToString());
+                    xmldoc.LoadXml(EnquiryResponses.ToString());
                     string data = string.Empty;
 
                     foreach (XmlNode room in xmldoc.SelectNodes("BoikingDetailsRS/RETURNDATA/DATA_HOTEL"))
@@ -1681,11 +1681,11 @@ namespace HotelSources
 
                             if (refDetails != null)
                             {
-                                foreach (XmlNode ReferennceNo in doc.SelectNodes("RETURNDATA/DATA_HOTEL"))
+                                foreach (XmlNode cancelledRoom in doc.SelectNodes("RETURNDATA/DATA_HOTEL"))
                                 {
                                     // Supplier references of the cancelled rooms are joined with
                                     // '|'.
-                                    CancelResponse.CancelId += (string.IsNullOrEmpty(CancelResponse.CancelId) ? "" : "|") + ReferennceNo.Attributes["TRAVCO_REF_NO"].InnerText;
+                                    CancelResponse.CancelId += (string.IsNullOrEmpty(CancelResponse.CancelId) ? "" : "|") + cancelledRoom.Attributes["TRAVCO_REF_NO"].InnerText;
                                     CancelResponse.CancelStatus = "Confirmed";
                                 }
                             }
@@ -1720,9 +1720,9 @@ namespace HotelSources
         #region Supplier Interaction
         /// <summary>
         /// POSTs the XML and accepts gzip. It returns false when the body contains "Error"
-        /// anywhere. On an exception, pSearchRS is set to a serialized error.
+        /// anywhere. On an exception, pResponse is set to a serialized error.
         /// </summary>
-        private bool GetSupplierRS(string pRequest, ref string pSearchRS)
+        private bool GetSupplierRS(string pRequest, ref string pResponse)
         {
             try
             {
@@ -1740,14 +1740,14 @@ namespace HotelSources
                 {
                     // Decompresses only when the response declares gzip Content-Encoding.
                     StreamReader reader = response.Headers.Get("Content-Encoding") != null && response.Headers.Get("Content-Encoding").ToLower() == "gzip" ? new StreamReader(new System.IO.Compression.GZipStream(response.GetResponseStream(), System.IO.Compression.CompressionMode.Decompress)) : new StreamReader(response.GetResponseStream());
-                    pSearchRS = reader.ReadToEnd().Replace("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>", "");
-                    if (pSearchRS.Contains("Error"))
+                    pResponse = reader.ReadToEnd().Replace("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>", "");
+                    if (pResponse.Contains("Error"))
                         return false;
                 }
             }
             catch (Exception exp)
             {
-                pSearchRS = Audit.SerializeError(exp.Message, traceid);
+                pResponse = Audit.SerializeError(exp.Message, traceid);
                 return false;
             }
             return true;
@@ -1763,8 +1763,8 @@ namespace HotelSources
         {
             // This local variable receives the URL from Credentials, while GetSupplierRS keeps
             // using the static HotelActionURL.
-            string HotelActionURL = string.Empty;
-            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref HotelActionURL, traceid, "TRV", true);
+            string url = string.Empty;
+            return Credentials.getCredentials(AgentSupplierMapping, ref _userName, ref _password, ref url, traceid, "TRV", true);
         }
 
         /// <summary>
@@ -1805,7 +1805,7 @@ namespace HotelSources
         /// Encodes "total|currency|yyyy-MM-dd". CheckRatesRS reads the first field of this as the
         /// price.
         /// </summary>
-        private string EncryptInfo(string total, string currency, DateTime dateTime)
+        private string EncodeInfo(string total, string currency, DateTime dateTime)
         {
             return EncryptDecryptData.Encode(total + "|" + currency + "|" + dateTime.ToString("yyyy-MM-dd"));
         }
@@ -1829,7 +1829,7 @@ namespace HotelSources
         /// extra-bed rule as search. It returns null when fewer rooms were requested.
         /// AdultAsChildCount returns the adult-equivalent count.
         /// </summary>
-        private XmlNodeList CommonMethod(RoomStayCandidatesType[] Rooms, XmlNode hotel, int roomnumber, ref int AdultAsChildCount)
+        private XmlNodeList GetRoomRows(RoomStayCandidatesType[] Rooms, XmlNode subHotel, int roomnumber, ref int AdultAsChildCount)
         {
             if (Rooms.Count() > roomnumber)
             {
@@ -1854,7 +1854,7 @@ namespace HotelSources
                     }
 
                 }
-                return hotel.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildCount.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]");
+                return subHotel.SelectNodes("ROOM_DATA[@ROOM_PAX='" + AdultAsChildCount.ToString() + "' " + (childExtraBedInRoom > 0 ? " and @NO_OF_EXTRA_BEDS='" + childExtraBedInRoom.ToString() + "'" : "") + "]");
             }
             else
             {
