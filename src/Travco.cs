@@ -1374,7 +1374,6 @@ namespace HotelSources
 
             int adult = 0, Child = 0;
             string[] param = new string[0];
-            string param1;
             List<string> Roomdetails = new List<string>();
 
 
@@ -1406,8 +1405,7 @@ namespace HotelSources
                                 }
                             }
 
-                            param1 = Roomdetails[h].Split('|')[0] + "|" + Roomdetails[h].Split('|')[1] + "|" + (Convert.ToInt32(Roomdetails[h].Split('|')[2]) + adult) + "|" + (Convert.ToInt32(Roomdetails[h].Split('|')[3]) + Child) + "|" + BookRequest.Accommodation.RoomTypeCode.Split('^')[i].Split('|')[3];
-                            Roomdetails[h] = param1;
+                            Roomdetails[h] = Roomdetails[h].Split('|')[0] + "|" + Roomdetails[h].Split('|')[1] + "|" + (Convert.ToInt32(Roomdetails[h].Split('|')[2]) + adult) + "|" + (Convert.ToInt32(Roomdetails[h].Split('|')[3]) + Child) + "|" + BookRequest.Accommodation.RoomTypeCode.Split('^')[i].Split('|')[3];
                             break;
                         }
                         h++;
